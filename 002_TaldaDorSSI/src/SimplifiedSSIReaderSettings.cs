@@ -1,0 +1,17 @@
+using System.Runtime.Serialization;
+using TaldaDor.Common.Devices;
+
+namespace TaldaDor.SSI
+{
+    /// <summary>
+    /// Settings for the simplified reader; it adds nothing to the shared reader settings.
+    /// </summary>
+    [DataContract]
+    public class SimplifiedSSIReaderSettings : ReaderSettings
+    {
+        public SimplifiedSSIReaderSettings()
+        {
+
+        }
+    }
+}

@@ -33,7 +33,7 @@ namespace PelleBex
 
         public void SendLine(string line)
         {
-
+            _serial.WriteLine(line);
         }
         //open com port and check if the port opening is success
         private void Open()

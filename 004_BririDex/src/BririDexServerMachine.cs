@@ -50,7 +50,7 @@ namespace BririDex
                 new BarcodeReaderHandlerTask("Barcode handler", this, BarcodeReader, WMIO.AllDevice[IODeviceType.HOT_POINT]),
                 new BarcodeReaderHandlerTask("RFID handler", this, RFIDReader, WMIO.AllDevice[IODeviceType.RFID]),
                 new KeepAliveClientTask(this),
-                new BatteryTask("Batteries", this),
+                new BatterySwitchTask("Batteries", this),
                 new TouchCycleTask("Touch cycle",this),
             };
         }

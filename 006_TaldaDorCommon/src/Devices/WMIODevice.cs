@@ -229,8 +229,10 @@ namespace TaldaDor.Common.Devices
                 // Light always exists, because it is added above, so this lookup cannot fail.
                 d.Add(Dev[IODeviceType.Light]);
             }
-            // Throws KeyNotFoundException unless one of the banks contains an AllLED device.
-            d.Add(Dev[IODeviceType.AllLED]);
+            if (Dev.ContainsKey(IODeviceType.AllLED))
+            {
+                d.Add(Dev[IODeviceType.AllLED]);
+            }
             DeviceList = d.ToArray();
         }
 

@@ -7,6 +7,7 @@ namespace TaldaDor.Common.Machine
     /// User-side settings. Each setter raises change notification under the property's own name,
     /// which the change tracer needs.
     /// </summary>
+    [DataContract]
     public class ClientMachineSettings : SettingsBase
     {
         private PermissionLevel _Level;

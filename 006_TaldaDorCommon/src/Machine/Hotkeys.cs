@@ -7,6 +7,7 @@ namespace TaldaDor.Common.Machine
     /// Maps the hardware function buttons. The _long entries are the long-press variants, and Order
     /// 2 to 7 fixes their member order.
     /// </summary>
+    [DataContract]
     public class Hotkeys : SettingsBase
     {
 

@@ -70,8 +70,8 @@ namespace TaldaDor.Common.Machine
                 Fn1_long = new FunctionKey() { NameID="Funtion key 1 long", KeyType=FunctionType.ExecuteProcess},
                 Fn2 = new FunctionKey() { NameID="Funtion key 2", KeyType=FunctionType.ExecuteProcess},
                 Fn2_long = new FunctionKey() { NameID="Funtion key 2 long", KeyType=FunctionType.ExecuteProcess},
-                FnPlus = new FunctionKey() { NameID="Funtion key plus", KeyType=FunctionType.ChangeVolume },
-                FnMinus = new FunctionKey() { NameID="Funtion key minus", KeyType=FunctionType.ChangeVolume }
+                FnPlus = new FunctionKey() { NameID="Funtion key plus", KeyType=FunctionType.VolumeControl },
+                FnMinus = new FunctionKey() { NameID="Funtion key minus", KeyType=FunctionType.VolumeControl }
             };
         }
 

@@ -5,6 +5,7 @@ namespace TaldaDor.Common.Model
     /// <summary>
     /// The BatteryModel
     /// </summary>
+    [DataContract]
     public class BatteryModel : SettingsBase
     {
         private BatteryStatus _Status = BatteryStatus.Undefined;

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Reflection;
 using System.Runtime.Serialization;
 using Microsoft.Win32;
+using TaldaDor.Common.ModelTracer;
 
 namespace TaldaDor.Common.Model
 {
@@ -18,7 +19,7 @@ namespace TaldaDor.Common.Model
     /// Provides a base for settings objects with persistence support via the Windows Registry.
     /// It can save and load configuration data from user or system registry stores.
     /// </summary>
-    public abstract class SettingsBase : NotifyBase
+    public abstract class SettingsBase : NotifyBase, IIdentifyable
     {
         private static Logger _settingsLog = new Logger("Settings", null, Logger.Level.Debug);
 
@@ -38,6 +39,11 @@ namespace TaldaDor.Common.Model
                 NotifyPropertyChanged(nameof(NameID));
             }
         }
+
+        /// <summary>
+        /// Array elements are addressed by their NameID in change paths, as in Devices[WIFI].
+        /// </summary>
+        public string ID => NameID;
 
         /// <summary>
         /// Saves the settings to the registry.

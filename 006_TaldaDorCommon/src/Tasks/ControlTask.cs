@@ -148,7 +148,7 @@ namespace TaldaDor.Common.Tasks
         /// <summary>
         /// All listed devices must be in the Run state. An empty array returns true.
         /// </summary>
-        protected bool checkDevices(Device[] devices)
+        protected bool checkDevices(params Device[] devices)
         {
             foreach (Device d in devices)
             {

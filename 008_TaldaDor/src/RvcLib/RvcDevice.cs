@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using TaldaDor.Common.Devices;
 using TaldaDor.Common.Machine;
 using System.Threading;
-using TaldaDor.Common.Util;
 using DirectShowLib;
 
 namespace TaldaDor.RvcLib
@@ -170,7 +169,7 @@ namespace TaldaDor.RvcLib
             }
             catch (Exception)
             {
-                SetState(Common.Devices.DeviceState.ERROR, "Camera error");
+                SetState(Common.Devices.DeviceState.Error, "Camera error");
                 return new List<string>();
             }
 
@@ -207,7 +206,7 @@ namespace TaldaDor.RvcLib
             }
             catch (AccessViolationException)
             {
-                SetState(Common.Devices.DeviceState.ERROR, "Camera error");
+                SetState(Common.Devices.DeviceState.Error, "Camera error");
             }
         }
     }

@@ -166,6 +166,107 @@ namespace wmio2wrapper
         }
 
 
+        public unsafe bool GetDevice(out byte status)
+        {
+
+            _ManagedHelper.GetInstance();
+            var ret = Module1.GetDevice(out status);
+            GC.KeepAlive(this);
+            return ret;
+        }
+
+        public unsafe bool GetDevice2(out byte status)
+        {
+
+            _ManagedHelper.GetInstance();
+            var ret = Module1.GetDevice2(out status);
+            GC.KeepAlive(this);
+            return ret;
+        }
+
+        public unsafe bool GetTocuhModelVersion(out string model, out string version)
+        {
+
+            _ManagedHelper.GetInstance();
+            var ret = Module1.GetTocuhModelVersion(out model, out version);
+            GC.KeepAlive(this);
+            return ret;
+        }
+
+        public unsafe bool GetTouchMode(out TouchMode value)
+        {
+
+            _ManagedHelper.GetInstance();
+            var ret = Module1.GetTouchMode(out sbyte mode);
+            value = (TouchMode) mode;
+            GC.KeepAlive(this);
+            return ret;
+        }
+
+        public unsafe bool GetMouseMultiTouchMode(out MouseMode value)
+        {
+
+            _ManagedHelper.GetInstance();
+            var ret = Module1.GetMouseMultiTouchMode(out sbyte mode);
+            value = (MouseMode) mode;
+            GC.KeepAlive(this);
+            return ret;
+        }
+
+        public unsafe bool GetBatteryStatus(out int status)
+        {
+
+            _ManagedHelper.GetInstance();
+            var ret = Module1.GetBatteryStatus(out status);
+            GC.KeepAlive(this);
+            return ret;
+        }
+
+        public unsafe bool GetAccelerometer(out double[] acceleration)
+        {
+
+            _ManagedHelper.GetInstance();
+            var ret = Module1.GetAccelerometer(out acceleration);
+            GC.KeepAlive(this);
+            return ret;
+        }
+
+        public unsafe bool GetACStatus(out int value)
+        {
+
+            _ManagedHelper.GetInstance();
+            var ret = Module1.GetACStatus(out value);
+            GC.KeepAlive(this);
+            return ret;
+        }
+
+        public unsafe bool GetBattery1Percentage(out int value)
+        {
+
+            _ManagedHelper.GetInstance();
+            var ret = Module1.GetBattery1Percentage(out value);
+            GC.KeepAlive(this);
+            return ret;
+        }
+
+        public unsafe bool GetBattery2Percentage(out int value)
+        {
+
+            _ManagedHelper.GetInstance();
+            var ret = Module1.GetBattery2Percentage(out value);
+            GC.KeepAlive(this);
+            return ret;
+        }
+
+        public unsafe string GetECVersion()
+        {
+
+            _ManagedHelper.GetInstance();
+            var ret = Module1.GetECVersion();
+            GC.KeepAlive(this);
+            return ret;
+        }
+
         /// <summary>
         /// Never disposed here, so its native object is only released if something else disposes
         /// the helper.

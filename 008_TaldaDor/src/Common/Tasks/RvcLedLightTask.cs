@@ -1,10 +1,7 @@
-using TaldaDor.Common.Icons;
 using TaldaDor.Common.Tasks;
 using TaldaDor.Common.Machine;
 using TaldaDor.Common.Model;
-using TaldaDor.Common.Oem;
 using TaldaDor.Common;
-using TaldaDor.Common.Wmimonitor.Wmei;
 using TaldaDor.RvcLib;
 
 namespace TaldaDor.Common.Tasks

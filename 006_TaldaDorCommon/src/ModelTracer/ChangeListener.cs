@@ -11,7 +11,7 @@ namespace TaldaDor.Common.ModelTracer {
   /// </summary>
   public abstract class ChangeListener : NotifyListenerBase, IDisposable {
     protected string _propertyName = null;
-    private bool _Paused;
+    [ThreadStatic] private static bool _Paused;
     protected abstract void Unsubscribe();
     public abstract void setValue(string propertyName, Object obj);
     public abstract object GetValue(string propertyName);
@@ -23,8 +23,8 @@ namespace TaldaDor.Common.ModelTracer {
     /// <param name="propertyName">the property to be changed</param>
     /// <param name="obj">the new value of the property</param>
     public void SetValue(string propertyName, Object obj) {
-      // Suppresses RaisePropertyChanged while the value is written, so this change is not reported
-      // back.
+      // Suppresses RaisePropertyChanged on this thread while the value is written, so this change is
+      // not reported back; what other threads change meanwhile still is.
       _Paused = true;
       setValue(propertyName, obj);
       _Paused = false;

@@ -33,8 +33,12 @@ namespace TaldaDor.Tests
             Directory.CreateDirectory(Dir);
             Environment.SetEnvironmentVariable("REGISTRY_ROOT", Path.Combine(Dir, "registry"));
             Environment.SetEnvironmentVariable("WMIO_STATE", Path.Combine(Dir, "wmio.state"));
-            Environment.SetEnvironmentVariable("RVCLIB_LOG", Path.Combine(Dir, "rvclib.log"));
+            // The camera library stand-in is native code: it reads the process environment.
+            setenv("RVCLIB_LOG", Path.Combine(Dir, "rvclib.log"), 1);
         }
+
+        [System.Runtime.InteropServices.DllImport("libc")]
+        private static extern int setenv(string name, string value, int overwrite);
 
         public static int FreePort()
         {

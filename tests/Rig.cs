@@ -149,6 +149,8 @@ namespace TaldaDor.Tests
         {
             Port = "/dev/ttyUSB" + number;
             string peer = Path.Combine(Path.GetTempPath(), "ttyPeer" + number);
+            File.Delete(Port);
+            File.Delete(peer);
             _socat = Process.Start("socat", $"-d pty,raw,echo=0,link={Port} pty,raw,echo=0,link={peer}");
             Assert.True(Rig.WaitFor(() => File.Exists(Port) && File.Exists(peer), 5000), "socat made the ports");
             Peer = new SerialPort(peer, 9600) { ReadTimeout = 5000 };

@@ -48,7 +48,7 @@ namespace TaldaDor.Tests
         /// <summary>
         /// A device frame of the RF521 reader.
         /// </summary>
-        private static byte[] Frame(int messageType, byte[] body)
+        internal static byte[] Frame(int messageType, byte[] body)
         {
             var bytes = new List<byte> { 0x01, 0x73, 0x30, 0x31, (byte)(messageType >> 8), (byte)messageType, 0x02 };
             bytes.AddRange(body);

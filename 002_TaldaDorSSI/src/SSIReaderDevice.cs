@@ -144,12 +144,6 @@ namespace TaldaDor.SSI
                 }
                 if (message.Type == SSIMessageType.DECODE_DATA)
                 {
-                    //clear packets, if is not retransmit
-                    if (message.Retransmit == false)
-                    {
-                        _messageList.Clear();
-                    }
-
                     _messageList.Add(message);
                     // Every decode packet is acknowledged before it is joined. Without the ACK the
                     // scanner sends it again.

@@ -143,12 +143,13 @@ namespace TaldaDor.Tests
     {
         public readonly string Port;
         public readonly SerialPort Peer;
+        private readonly string _peer;
         private readonly Process _socat;
 
         public Pty(int number)
         {
             Port = "/dev/ttyUSB" + number;
-            string peer = Path.Combine(Path.GetTempPath(), "ttyPeer" + number);
+            string peer = _peer = Path.Combine(Path.GetTempPath(), "ttyPeer" + number);
             File.Delete(Port);
             File.Delete(peer);
             _socat = Process.Start("socat", $"-d pty,raw,echo=0,link={Port} pty,raw,echo=0,link={peer}");
@@ -185,6 +186,8 @@ namespace TaldaDor.Tests
             Peer.Close();
             _socat.Kill();
             _socat.WaitForExit();
+            File.Delete(Port);
+            File.Delete(_peer);
         }
     }
 }

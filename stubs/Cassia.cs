@@ -13,9 +13,29 @@ namespace Cassia
         Disconnected
     }
 
+    /// <summary>
+    /// A session's account by name: NTAccount cannot be made off Windows, so this stands in for it
+    /// and compares with an NTAccount as one would.
+    /// </summary>
+    public class SessionAccount
+    {
+        private readonly string _name;
+
+        public SessionAccount(string name)
+        {
+            _name = name;
+        }
+
+        public override string ToString() { return _name; }
+        public override bool Equals(object obj) { return obj is SessionAccount a && a._name == _name; }
+        public override int GetHashCode() { return _name.GetHashCode(); }
+        public static bool operator ==(SessionAccount a, NTAccount b) { return a?._name == b?.Value; }
+        public static bool operator !=(SessionAccount a, NTAccount b) { return !(a == b); }
+    }
+
     public interface ITerminalServicesSession
     {
-        NTAccount UserAccount { get; }
+        SessionAccount UserAccount { get; }
         ConnectionState ConnectionState { get; }
     }
 
@@ -34,7 +54,7 @@ namespace Cassia
 
         private class Session : ITerminalServicesSession
         {
-            public NTAccount UserAccount { get; set; }
+            public SessionAccount UserAccount { get; set; }
             public ConnectionState ConnectionState { get { return ConnectionState.Active; } }
         }
 
@@ -53,7 +73,7 @@ namespace Cassia
 
             public IList<ITerminalServicesSession> GetSessions()
             {
-                return _users.Select(u => (ITerminalServicesSession)new Session { UserAccount = new NTAccount(u) }).ToList();
+                return _users.Select(u => (ITerminalServicesSession)new Session { UserAccount = new SessionAccount(u) }).ToList();
             }
 
             public void Dispose()

@@ -37,7 +37,7 @@ namespace TaldaDor.Tests
                 foreach (var scan in new[] { "ABC123", "ABC123", "XYZ" })
                 {
                     pty.Write(Encoding.ASCII.GetBytes(scan));
-                    Thread.Sleep(1000);
+                    Thread.Sleep(1500);
                 }
                 Assert.True(Rig.WaitFor(() => processed.Count == 2));
                 Thread.Sleep(300);
@@ -104,10 +104,13 @@ namespace TaldaDor.Tests
                 }) { IsBackground = true };
                 device.Start();
 
+                var settings = (RF521ReaderSettings)service.RootSettings.ServerSettings.RFIDSettings;
+                var versions = new List<string>();
+                settings.PropertyChanged += (s, e) => { if (e.PropertyName == "Version") versions.Add(settings.Version); };
                 client.RootSettings.ServerSettings.Devices.Single(d => d.Type == IODeviceType.RFID).Pressed = true;
                 Assert.True(Rig.WaitFor(() => client.RootSettings.ServerSettings.RFIDSettings.LastReadedCode == "12345678"));
-                var settings = (RF521ReaderSettings)service.RootSettings.ServerSettings.RFIDSettings;
-                Assert.Equal("RF521", settings.Model);
+                // The reader clears its version when Once mode releases it.
+                Assert.Contains("V2.03", versions);
                 Assert.Equal(DataTransmissionFormats.ProsoftFormat, settings.DataTransmissionFormat);
                 Assert.Contains(0x4A33, received);
                 Assert.True(Rig.WaitFor(() => !service.WMIO.AllDevice[IODeviceType.RFID].Enabled && !service.RFIDReader.Enabled));

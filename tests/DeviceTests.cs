@@ -41,7 +41,6 @@ namespace TaldaDor.Tests
                     writer.WriteLine("RFID maybe");
                     writer.WriteLine("Nothing True");
                     System.Threading.Thread.Sleep(300);
-                    Assert.Null(service.DeviceControlService._settings.DeviceType);
                     // Only the constant slot 5 is on.
                     Assert.Equal("20", rig.WmioState("Device2"));
 

@@ -25,6 +25,8 @@ namespace TaldaDorService
                 Console.Error.WriteLine("Usage: TaldaDorService [PelleBex|BririDex]");
                 return 2;
             }
+            // The client that KeepAliveClientTask starts inherits this environment and takes the model from it.
+            Environment.SetEnvironmentVariable("TALDADOR_MODEL", model);
 
             var stop = new ManualResetEventSlim();
             using (PosixSignalRegistration.Create(PosixSignal.SIGINT, c => { c.Cancel = true; stop.Set(); }))

@@ -14,7 +14,7 @@ namespace TaldaDor
     {
         static int Main(string[] args)
         {
-            string model = args.Length > 0 ? args[0] : "PelleBex";
+            string model = args.Length > 0 ? args[0] : Environment.GetEnvironmentVariable("TALDADOR_MODEL") ?? "PelleBex";
             ClientMachineBase machine;
             if (model == "PelleBex")
                 machine = new PelleBexClientMachine("PelleBex Client", new PelleBexClientMachineSettings());

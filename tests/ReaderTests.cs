@@ -28,8 +28,11 @@ namespace TaldaDor.Tests
                 rig.SetSystemValue(key, "Suffix", "]");
                 rig.SetSystemValue(key, "AntiRepeat", "True");
                 var service = rig.StartService("BririDex");
-                service.WMIO.AllDevice[IODeviceType.HOT_POINT].Pressed = true;
-                Assert.True(Rig.WaitFor(() => service.BarcodeReader.State == DeviceState.Run));
+                var hotPoint = service.WMIO.AllDevice[IODeviceType.HOT_POINT];
+                hotPoint.Pressed = true;
+                // The reader runs from the start until its handler first sees the switch off, so
+                // the state is read only after the switch and the reader are both on.
+                Assert.True(Rig.WaitFor(() => hotPoint.Enabled && service.BarcodeReader.Enabled && service.BarcodeReader.State == DeviceState.Run));
                 var settings = rig.StartClient("BririDex").RootSettings.ServerSettings.BarcodeSettings;
                 var processed = new List<string>();
                 settings.PropertyChanged += (s, e) => { if (e.PropertyName == "LastReadedCode") processed.Add(settings.LastReadedCode); };

@@ -96,7 +96,8 @@ namespace TaldaDor.Tests
             Service.DeviceControlService._settings.Port = ControlPort;
             Service.Init();
             Assert.True(WaitFor(() => Service.ServiceServer.State == TaldaDor.Common.Devices.DeviceState.Run), "service server runs");
-            Assert.True(WaitFor(() => Service.RootSettings.ServerSettings.OSVersion != null), "settings loaded");
+            // The serial number is the last value the settings task reads at start.
+            Assert.True(WaitFor(() => Service.RootSettings.ServerSettings.SerialNumber != null), "settings loaded");
             return Service;
         }
 

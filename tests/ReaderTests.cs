@@ -72,7 +72,8 @@ namespace TaldaDor.Tests
                 rig.SetSystemValue(key, "RFMode", "Once");
                 var service = rig.StartService("BririDex");
                 var client = rig.StartClient("BririDex");
-                var received = new List<int>();
+                // Filled on the device thread while the test reads it.
+                var received = new System.Collections.Concurrent.ConcurrentQueue<int>();
                 bool parametersRead = false;
                 var device = new Thread(() =>
                 {
@@ -86,7 +87,7 @@ namespace TaldaDor.Tests
                                 continue;
                             int type = (frame[4] << 8) | frame[5];
                             frame.Clear();
-                            received.Add(type);
+                            received.Enqueue(type);
                             if (type == 0x4531)
                                 pty.Write(Frame(type, Encoding.ASCII.GetBytes("V2.03 RF521")));
                             if (type == 0x4A32)
@@ -108,8 +109,9 @@ namespace TaldaDor.Tests
                 device.Start();
 
                 var settings = (RF521ReaderSettings)service.RootSettings.ServerSettings.RFIDSettings;
-                var versions = new List<string>();
-                settings.PropertyChanged += (s, e) => { if (e.PropertyName == "Version") versions.Add(settings.Version); };
+                // Filled on the loop thread while the test reads it.
+                var versions = new System.Collections.Concurrent.ConcurrentQueue<string>();
+                settings.PropertyChanged += (s, e) => { if (e.PropertyName == "Version") versions.Enqueue(settings.Version); };
                 client.RootSettings.ServerSettings.Devices.Single(d => d.Type == IODeviceType.RFID).Pressed = true;
                 Assert.True(Rig.WaitFor(() => client.RootSettings.ServerSettings.RFIDSettings.LastReadedCode == "12345678"));
                 // The reader clears its version when Once mode releases it.

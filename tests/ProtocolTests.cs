@@ -63,11 +63,31 @@ namespace TaldaDor.Tests
                     Assert.True(pty.ReadUntil(ack));
                     Assert.True(Rig.WaitFor(() => reader._settings.LineToSend == "ABCDEF"));
 
+                    // Its checksum ends in 0x13, XOFF: a data byte, not flow control.
+                    pty.Write(SsiFrame(0xF3, 0x00, new byte[] { 0x16, (byte)'K', (byte)'X', (byte)'9' }));
+                    Assert.True(pty.ReadUntil(ack));
+                    Assert.True(Rig.WaitFor(() => reader._settings.LineToSend == "KX9"));
+
+                    // Retransmits of acknowledged packets (their ACK lost) are not joined or sent again.
+                    foreach (var (status, text) in new[] { (0x02, "GH"), (0x03, "GH"), (0x00, "IJ") })
+                    {
+                        pty.Write(SsiFrame(0xF3, (byte)status, new byte[] { 0x16 }.Concat(Encoding.ASCII.GetBytes(text)).ToArray()));
+                        Assert.True(pty.ReadUntil(ack));
+                    }
+                    Assert.True(Rig.WaitFor(() => reader._settings.LineToSend == "GHIJ"));
+                    reader._settings.LineToSend = null;
+                    pty.Write(SsiFrame(0xF3, 0x01, new byte[] { 0x16, (byte)'I', (byte)'J' }));
+                    Assert.True(pty.ReadUntil(ack));
+
                     var corrupt = SsiFrame(0xF3, 0x00, new byte[] { 0x16, (byte)'X' });
                     corrupt[corrupt.Length - 1]++;
                     pty.Write(corrupt);
                     Assert.True(pty.ReadUntil(new SSIMessage_CMD_NAK().GetMessage()));
-                    Assert.Equal("ABCDEF", reader._settings.LineToSend);
+                    Assert.Null(reader._settings.LineToSend);
+                    // The retransmit of a packet that got a NAK is taken.
+                    pty.Write(SsiFrame(0xF3, 0x01, new byte[] { 0x16, (byte)'X' }));
+                    Assert.True(pty.ReadUntil(ack));
+                    Assert.True(Rig.WaitFor(() => reader._settings.LineToSend == "X"));
                 }
                 finally
                 {

@@ -21,6 +21,10 @@ namespace TaldaDor.SSI
         /// touched from the serial event thread.
         /// </summary>
         List<SSIMessage> _messageList = new List<SSIMessage>();
+        /// <summary>
+        /// The last decode packet that got an ACK. A NAK clears it.
+        /// </summary>
+        SSIMessage_DECODE_DATA _lastAcked;
 
         public SSIReaderDevice(string name, SSIReaderSettings settings) : base(name, settings, false)
         {
@@ -92,8 +96,8 @@ namespace TaldaDor.SSI
             {
                 _log.Debug("Connecting as " + arg + ", 9600, Parity.None, 8, StopBits.One");
                 serial = new SerialPort(arg, 9600, Parity.None, 8, StopBits.One);
-                // Uses both RTS/CTS and XON/XOFF flow control.
-                serial.Handshake = Handshake.RequestToSendXOnXOff;
+                // Uses RTS/CTS flow control only: frames are binary, so XON and XOFF bytes are data.
+                serial.Handshake = Handshake.RequestToSend;
                 serial.ReadTimeout = 100;
                 serial.WriteTimeout = 100;
                 serial.DataReceived += Serial_DataReceived;
@@ -138,21 +142,28 @@ namespace TaldaDor.SSI
                 if (message == null || message.IsCorrupt)
                 {
                     _log.Warning("Bad message!");
+                    _lastAcked = null;
                     var reply = new SSIMessage_CMD_NAK().GetMessage();
                     serial.Write(reply, 0, reply.Length);
                     return;
                 }
                 if (message.Type == SSIMessageType.DECODE_DATA)
                 {
-                    _messageList.Add(message);
+                    var decode = message as SSIMessage_DECODE_DATA;
+                    // A retransmit of the packet acknowledged last means its ACK was lost: that
+                    // packet is already joined or delivered, so it is only acknowledged again.
+                    bool repeated = message.Retransmit && _lastAcked != null && _lastAcked.Message == decode.Message && _lastAcked.Continuation == decode.Continuation;
+                    if (!repeated)
+                        _messageList.Add(message);
                     // Every decode packet is acknowledged before it is joined. Without the ACK the
                     // scanner sends it again.
                     var reply = message.GetResponse().GetMessage();
                     serial.Write(reply, 0, reply.Length);
+                    _lastAcked = decode;
 
                     // The last part of a barcode has no continuation flag. Its text is appended to
                     // the earlier parts in the order they arrived.
-                    if (message.Continuation == false)
+                    if (message.Continuation == false && !repeated)
                     {
                         string full = "";
                         foreach (var m in _messageList)

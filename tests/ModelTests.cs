@@ -1,5 +1,7 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Runtime.Serialization;
 using TaldaDor.Common;
 using TaldaDor.Common.Devices;
 using TaldaDor.Common.Machine;
@@ -45,6 +47,18 @@ namespace TaldaDor.Tests
             oldTouch.Touch = TouchMode.Pen;
             root.ServerSettings.Touch.Touch = TouchMode.Pen;
             Assert.Equal(new[] { "ServerSettings.Devices[WIFI].Pressed", "ServerSettings.Touch", "ServerSettings.Touch.Touch" }, paths);
+
+            // An item that does not notify changes has no listener, and is passed over by ID.
+            var mixed = ChangeListener.Create(new IIdentifyable[] { new Plain(), new IODevice(IODeviceType.WIFI) });
+            mixed.SetValue("[WIFI].Pressed", true);
+            Assert.Equal(true, mixed.GetValue("[WIFI].Pressed"));
+            mixed.SetValue("[Plain].Pressed", true);
+            Assert.Null(mixed.GetValue("[Plain].Pressed"));
+        }
+
+        private class Plain : IIdentifyable
+        {
+            public string ID => "Plain";
         }
 
         [Fact]
@@ -66,6 +80,15 @@ namespace TaldaDor.Tests
             Assert.True(param.IsChanged);
             touch.Touch = TouchMode.Hand;
             Assert.False(param.IsChanged);
+
+            // The parameter travels as a data contract and keeps its baseline.
+            var serializer = new DataContractSerializer(typeof(SettingsParam));
+            var stream = new MemoryStream();
+            serializer.WriteObject(stream, param);
+            stream.Position = 0;
+            var copy = (SettingsParam)serializer.ReadObject(stream);
+            Assert.Equal("Hand", copy.Value);
+            Assert.False(copy.IsChanged);
         }
     }
 }

@@ -1,4 +1,5 @@
 using System.Linq;
+using TaldaDor.Common.Model;
 using Xunit;
 
 namespace TaldaDor.Tests
@@ -21,14 +22,21 @@ namespace TaldaDor.Tests
 
                 var client = rig.StartClient("PelleBex");
                 client.RootSettings.ServerSettings.BarcodeSettings.Prefix = "P-";
+                client.RootSettings.ServerSettings.BarcodeSettings.Suffix = null;
                 client.RootSettings.ServerSettings.Applied = true;
 
                 Assert.True(Rig.WaitFor(() => rig.GetSystemValue(@"TaldaDorService\BarcodeSettings", "Prefix") == "P-"));
+                Assert.True(Rig.WaitFor(() => rig.GetSystemValue(@"TaldaDorService\BarcodeSettings", "Suffix") == ""));
                 var flags = client.RootSettings.ServerSettings;
                 Assert.True(Rig.WaitFor(() => !flags.Applied && !flags.ClientSaved && !flags.ServerSaved
                     && !service.RootSettings.ServerSettings.Applied && !service.RootSettings.ServerSettings.ServerSaved));
                 using (var user = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"Software\GARVETRO\TaldaDorService\BarcodeSettings"))
                     Assert.Equal("P-", user.GetValue("Prefix"));
+
+                // A subkey that exists already is opened for writing too.
+                using (var software = Microsoft.Win32.Registry.CurrentUser.OpenSubKey("Software", true))
+                using (var garvetro = software.OpenOrCreate("GARVETRO"))
+                    garvetro.SetValue("Saved", "True");
             }
         }
 

@@ -79,5 +79,38 @@ namespace TaldaDor.Tests
                 Assert.True(Rig.WaitFor(() => File.Exists(file)));
             }
         }
+
+        [Fact]
+        public void CameraKeySendsTheHotkeyToTheRunningCameraApp()
+        {
+            string path = Environment.GetEnvironmentVariable("PATH"), display = Environment.GetEnvironmentVariable("DISPLAY");
+            using (var rig = new Rig())
+            {
+                // The camera app is a program of that name; xdotool records what it is asked to send.
+                string camera = Path.Combine(rig.Dir, "TaldaDor.Camera"), sent = Path.Combine(rig.Dir, "sent");
+                File.Copy("/bin/sleep", camera);
+                File.WriteAllText(Path.Combine(rig.Dir, "xdotool"), $"#!/bin/sh\necho \"$@\" > {sent}\n");
+                File.SetUnixFileMode(Path.Combine(rig.Dir, "xdotool"), (UnixFileMode)0x1ED);
+                var app = System.Diagnostics.Process.Start(camera, "30");
+                try
+                {
+                    Environment.SetEnvironmentVariable("PATH", rig.Dir + ":" + path);
+                    Environment.SetEnvironmentVariable("DISPLAY", ":99");
+                    rig.StartService("BririDex");
+                    var client = rig.StartClient("BririDex");
+                    client.RootSettings.ServerSettings.Hotkeys.Fn1.KeyType = FunctionType.TriggerCamera;
+
+                    client.Fn1();
+                    Assert.True(Rig.WaitFor(() => File.Exists(sent)));
+                    Assert.Equal("key Alt_R+Control_R+Shift_R+9\n", File.ReadAllText(sent));
+                }
+                finally
+                {
+                    app.Kill();
+                    Environment.SetEnvironmentVariable("PATH", path);
+                    Environment.SetEnvironmentVariable("DISPLAY", display);
+                }
+            }
+        }
     }
 }

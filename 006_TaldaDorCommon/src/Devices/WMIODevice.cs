@@ -473,13 +473,13 @@ namespace TaldaDor.Common.Devices
                 _wmio.FunctionButtonUnlock();
             }
         }
-        /// <summary>
-        /// Unlike the other firmware calls, this one is made without taking the TSWMIO lock.
-        /// </summary>
         public void LockButtons()
         {
-            _wmio.FunctionButtonLock();
-            _wmio.MenuButtonLock();
+            lock (TSWMIO)
+            {
+                _wmio.FunctionButtonLock();
+                _wmio.MenuButtonLock();
+            }
         }
 
         /// <summary>

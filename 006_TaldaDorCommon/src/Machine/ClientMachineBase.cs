@@ -190,7 +190,7 @@ namespace TaldaDor.Common.Machine
                     try
                     {
                         //Aanroepen camera app
-                        if (System.Diagnostics.Process.GetProcessesByName("TaldaDor.Camera.exe").Length == 0)
+                        if (System.Diagnostics.Process.GetProcessesByName("TaldaDor.Camera").Length == 0)
                         {
                             // When no process by that name runs, the packaged camera app is
                             // started through explorer's shell:appsfolder. Otherwise the running
@@ -229,6 +229,8 @@ namespace TaldaDor.Common.Machine
                         p.StartInfo.FileName = key.ExecutionPath;
                         p.StartInfo.Arguments = key.Arguments;
                         p.Start();
+                        // Only this handle is released; the started program runs on.
+                        p.Dispose();
                     }
                     catch (Exception ex2)
                     {

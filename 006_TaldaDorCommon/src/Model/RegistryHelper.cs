@@ -21,7 +21,7 @@ namespace TaldaDor.Common.Model
             // levels.
             if (reg.GetSubKeyNames().Contains(name))
             {
-                return reg.OpenSubKey(name);
+                return reg.OpenSubKey(name, true);
             }
             return reg.CreateSubKey(name);
         }

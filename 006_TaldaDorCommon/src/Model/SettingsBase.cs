@@ -65,7 +65,8 @@ namespace TaldaDor.Common.Model
                     {
                         if (prop.PropertyType == typeof(string))
                         {
-                            save(path, prop.Name, param, prop.GetValue(this)?.ToString(), type);
+                            // A null text is written as an empty one, which the registry can hold.
+                            save(path, prop.Name, param, prop.GetValue(this)?.ToString() ?? "", type);
                         }
                         if (prop.PropertyType == typeof(int))
                         {
@@ -250,9 +251,9 @@ namespace TaldaDor.Common.Model
                                     }
                                     catch
                                     {
-                                        var d = obj.GetType().GetEnumUnderlyingType().GetEnumNames()[0];
+                                        var d = prop.PropertyType.GetEnumNames()[0];
                                         _settingsLog.Warning($"Value error, using first enum value {d} for {prop.Name}");
-                                        prop.SetValue(obj, Convert.ChangeType(d, obj.GetType()));
+                                        prop.SetValue(obj, Enum.Parse(prop.PropertyType, d));
                                     }
                                 }
                             }
@@ -358,11 +359,12 @@ namespace TaldaDor.Common.Model
 
         private object loadSystemSettings(string path, string name, ParameterAttribute param)
         {
-            using (var localSoftwareReg = Registry.LocalMachine.OpenSubKey("Software", true))
-            using (var reg = localSoftwareReg.OpenOrCreate("GARVETRO\\" + path))
+            // Read access is enough, so a user who may not write the system store still loads it.
+            using (var localSoftwareReg = Registry.LocalMachine.OpenSubKey("Software"))
+            using (var reg = localSoftwareReg.OpenSubKey("GARVETRO\\" + path))
             {
-                // A value missing from the system store always yields the attribute default.
-                return reg.GetValue(name, param.DefaultValue);
+                // A value or key missing from the system store always yields the attribute default.
+                return reg == null ? param.DefaultValue : reg.GetValue(name, param.DefaultValue);
             }
         }
 
@@ -377,15 +379,17 @@ namespace TaldaDor.Common.Model
 
         private object loadUserSettings(string path, string name, ParameterAttribute param, bool useDefault)
         {
-            RegistryKey reg = Registry.CurrentUser.OpenSubKey("Software", true);
-            reg = reg.OpenOrCreate("GARVETRO\\" + path);
-            if (useDefault)
+            using (var userSoftwareReg = Registry.CurrentUser.OpenSubKey("Software", true))
+            using (var reg = userSoftwareReg.OpenOrCreate("GARVETRO\\" + path))
             {
-                // When useDefault is false, a missing value returns null and the property keeps
-                // its current value.
-                return reg.GetValue(name, param.DefaultValue);
+                if (useDefault)
+                {
+                    // When useDefault is false, a missing value returns null and the property keeps
+                    // its current value.
+                    return reg.GetValue(name, param.DefaultValue);
+                }
+                return reg.GetValue(name);
             }
-            return reg.GetValue(name);
         }
     }
 }

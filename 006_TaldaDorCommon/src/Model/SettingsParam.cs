@@ -16,6 +16,7 @@ namespace TaldaDor.Common.Model
         // Backing fields for properties
         private string _Name;
         private string _Value;
+        [DataMember(Name = "OriginalValue")]
         private string _OriginalValue;
         private string[] _Options;
         private string[] _Condition;
@@ -48,10 +49,11 @@ namespace TaldaDor.Common.Model
 
         /// <summary>
         /// Compares with the value given at construction, using ordinal string equality, where null
-        /// equals null. Nothing here resets the baseline.
+        /// equals null. Nothing here resets the baseline, which is serialized with the value; the
+        /// setter only lets the data contract serializer read the member back.
         /// </summary>
         [DataMember]
-        public bool IsChanged => _OriginalValue != Value;
+        public bool IsChanged { get => _OriginalValue != Value; private set { } }
 
         [DataMember]
         public string[] Options

@@ -26,8 +26,11 @@ namespace TaldaDor.Common.ModelTracer {
       // Suppresses RaisePropertyChanged on this thread while the value is written, so this change is
       // not reported back; what other threads change meanwhile still is.
       _Paused = true;
-      setValue(propertyName, obj);
-      _Paused = false;
+      try {
+        setValue(propertyName, obj);
+      } finally {
+        _Paused = false;
+      }
     }
     #region Listeners
 

@@ -191,8 +191,8 @@ namespace TaldaDor.Common.ModelTracer
 
         private void Subscribe()
         {
-            // Items that are not INotifyPropertyChanged are skipped here, but the IIdentifyable
-            // casts in setValue and GetValue still cover them.
+            // Items that are not INotifyPropertyChanged are skipped here, and so they are in
+            // setValue and GetValue, which find items through their IIdentifyable ID.
             foreach (Object item in _value)
                 if (item is INotifyPropertyChanged)
                     ResetChildListener(item as INotifyPropertyChanged);
@@ -260,7 +260,7 @@ namespace TaldaDor.Common.ModelTracer
 
             foreach (IIdentifyable item in _value)
             {
-                if (item.ID == id)
+                if (item.ID == id && item is INotifyPropertyChanged)
                 {
                     _collectionListeners[item as INotifyPropertyChanged].SetValue(remainder, obj);
                 }
@@ -280,7 +280,7 @@ namespace TaldaDor.Common.ModelTracer
 
             foreach (IIdentifyable item in _value)
             {
-                if (item.ID == id)
+                if (item.ID == id && item is INotifyPropertyChanged)
                 {
                     return _collectionListeners[item as INotifyPropertyChanged].GetValue(remainder);
                 }

@@ -52,7 +52,11 @@ namespace TaldaDor.Common.Tasks
             // is called.
             if (LastCheck.AddSeconds(2) < DateTime.Now)
             {
-                Process[] Clients = Process.GetProcesses().Where(p => p.ProcessName == "TaldaDor").ToArray();
+                Process[] processes = Process.GetProcesses();
+                Process[] Clients = processes.Where(p => p.ProcessName == "TaldaDor").ToArray();
+                // Only the count of clients is used below, so every handle is released here.
+                foreach (Process process in processes)
+                    process.Dispose();
                 string _LoggedOn = LoggedOn();
 
                 LastCheck = DateTime.Now;

@@ -132,8 +132,7 @@ namespace TaldaDor.Common.Tasks
                     string readed = (_barcode_settings.UsePrefix ? _barcode_settings.Prefix
                             .Replace("\\r", "\r")
                             .Replace("\\n", "\n")
-                            .Replace("\\t", "\t")
-                            .Replace("Apad", "fasza") : "") +
+                            .Replace("\\t", "\t") : "") +
                             txt +
                             (_barcode_settings.UseSuffix ? _barcode_settings.Suffix
                             .Replace("\\r", "\r")

@@ -25,8 +25,8 @@ namespace TaldaDor.Common.Tasks
             // Reads run in order: sync the registry, then copy the OS version from the registry
             // and the BIOS, EC, model and serial values into the server settings.
             _machine.SyncRegistry();
-            RegistryKey regBase = Registry.LocalMachine.OpenSubKey("Software", true);
-            RegistryKey regKey = RegistryHelper.OpenOrCreate(regBase, "GARVETRO\\OS");
+            using RegistryKey regBase = Registry.LocalMachine.OpenSubKey("Software", true);
+            using RegistryKey regKey = RegistryHelper.OpenOrCreate(regBase, "GARVETRO\\OS");
             // Falls back to an empty string when the value is absent.
             string version = (string)regKey.GetValue("Version", "");
             _machine.RootSettings.ServerSettings.OSVersion = version;
@@ -109,9 +109,9 @@ namespace TaldaDor.Common.Tasks
         private string GetBiosVersion()
         {
             // Returns the first BIOS entry, or an empty string if there is none.
-            ManagementObjectSearcher searcher =
+            using ManagementObjectSearcher searcher =
                 new ManagementObjectSearcher("SELECT * FROM Win32_BIOS");
-            ManagementObjectCollection information = searcher.Get();
+            using ManagementObjectCollection information = searcher.Get();
             foreach (ManagementObject obj in information)
             {
                 return (string)obj["SMBIOSBIOSVersion"];
@@ -125,9 +125,9 @@ namespace TaldaDor.Common.Tasks
         /// <returns></returns>
         private string GetSerialNumber()
         {
-            ManagementObjectSearcher searcher =
+            using ManagementObjectSearcher searcher =
                 new ManagementObjectSearcher("SELECT * FROM Win32_BIOS");
-            ManagementObjectCollection information = searcher.Get();
+            using ManagementObjectCollection information = searcher.Get();
             foreach (ManagementObject obj in information)
             {
                 return (string)obj["SerialNumber"];
@@ -141,9 +141,9 @@ namespace TaldaDor.Common.Tasks
         /// <returns></returns>
         private string GetModelName()
         {
-            ManagementObjectSearcher searcher =
+            using ManagementObjectSearcher searcher =
                 new ManagementObjectSearcher("SELECT * FROM Win32_ComputerSystemProduct");
-            ManagementObjectCollection information = searcher.Get();
+            using ManagementObjectCollection information = searcher.Get();
             foreach (ManagementObject obj in information)
             {
                 return (string)obj["Name"];

@@ -13,7 +13,7 @@ namespace TaldaDor.RvcLib
         [DllImport("RvcLib.dll")]
         public static extern bool RvcLib_UnInitialize(bool LibType);
         [DllImport("RvcLib.dll")]
-        public unsafe static extern bool UVC_GetDevVIDPIDSN(int devInst, ushort* pVID, ushort* pPID, ushort* pRev, string pSN);
+        public unsafe static extern bool UVC_GetDevVIDPIDSN(int devInst, ushort* pVID, ushort* pPID, ushort* pRev, System.Text.StringBuilder pSN);
         [DllImport("RvcLib.dll")]
         public static extern int UVC_Open(int index);
         [DllImport("RvcLib.dll")]

@@ -43,5 +43,14 @@ namespace TaldaDor.Tests
                 .Invoke(uninitializer, new object[] { null, EventArgs.Empty });
             Assert.Equal(new[] { "second", "first" }, order);
         }
+
+        [Fact]
+        public void HelperFreesItsNativeObjectOnceWhenDisposedTwice()
+        {
+            var helper = new CLI.HelperClass();
+            helper.Dispose();
+            // A second free of the native object would abort the process.
+            helper.Dispose();
+        }
     }
 }

@@ -19,9 +19,11 @@ namespace CLI
         unsafe void DestroyInstance()
         {
             var p = m_Instance;
-            // A null pointer is skipped, so a failed allocation does not reach delete.
+            // A null pointer is skipped, so a failed allocation or a second Dispose does not reach
+            // delete.
             if (p != null)
                 Module1.delete(p);
+            m_Instance = null;
             GC.KeepAlive(this);
         }
 

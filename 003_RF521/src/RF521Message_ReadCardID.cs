@@ -12,9 +12,14 @@ namespace RF521
         public int CardType { get; private set; }
         public RF521Message_ReadCardID(byte[] data) : base(data)
         {
-            // The base constructor does not stop on a corrupt packet, so a short array still
-            // reaches these reads.
+            // The base constructor does not stop on a corrupt packet. A packet without the card
+            // type byte is marked corrupt here instead.
             var len = data.Length;
+            if (len < 10)
+            {
+                IsCorrupt = true;
+                return;
+            }
             CardType = data[7];
             ID = Encoding.Default.GetString(data, 8, len - 10);
         }

@@ -8,7 +8,7 @@ using Xunit;
 namespace TaldaDor.Tests
 {
     /// <summary>
-    /// J3, J4, J5, J8: devices switched through the firmware and the camera.
+    /// Devices switched through the firmware and the camera.
     /// </summary>
     public class DeviceTests
     {

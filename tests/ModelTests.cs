@@ -12,7 +12,7 @@ using Xunit;
 namespace TaldaDor.Tests
 {
     /// <summary>
-    /// L4, L5: change paths of the tracer and the settings view.
+    /// Change paths of the tracer and the settings view.
     /// </summary>
     public class ModelTests
     {

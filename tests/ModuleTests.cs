@@ -8,7 +8,7 @@ using Xunit;
 namespace TaldaDor.Tests
 {
     /// <summary>
-    /// L6: the module support of the firmware wrapper.
+    /// The module support of the firmware wrapper.
     /// </summary>
     public class ModuleTests
     {

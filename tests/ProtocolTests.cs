@@ -9,7 +9,7 @@ using Xunit;
 namespace TaldaDor.Tests
 {
     /// <summary>
-    /// L1, L2, L3: the SSI and RF521 protocols and the LTE control port.
+    /// The SSI and RF521 protocols and the LTE control port.
     /// </summary>
     public class ProtocolTests
     {

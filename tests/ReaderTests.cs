@@ -9,7 +9,7 @@ using Xunit;
 namespace TaldaDor.Tests
 {
     /// <summary>
-    /// J6, J7: scans read on a serial port reach the client, which processes them.
+    /// Scans read on a serial port reach the client, which processes them.
     /// </summary>
     public class ReaderTests
     {

@@ -5,7 +5,7 @@ using Xunit;
 namespace TaldaDor.Tests
 {
     /// <summary>
-    /// J2, J15: settings and system information come from and go to the registry.
+    /// Settings and system information come from and go to the registry.
     /// </summary>
     public class RegistryTests
     {

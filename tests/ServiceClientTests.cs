@@ -6,7 +6,7 @@ using Xunit;
 namespace TaldaDor.Tests
 {
     /// <summary>
-    /// J1, J13, J14: the service and its client share one settings model.
+    /// The service and its client share one settings model.
     /// </summary>
     public class ServiceClientTests
     {

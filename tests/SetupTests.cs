@@ -5,7 +5,7 @@ using Xunit;
 namespace TaldaDor.Tests
 {
     /// <summary>
-    /// J17: setup runs the install script beside it.
+    /// Setup runs the install script beside it.
     /// </summary>
     public class SetupTests
     {

@@ -7,7 +7,7 @@ using Xunit;
 namespace TaldaDor.Tests
 {
     /// <summary>
-    /// J9, J10, J11: batteries, touch mode and function keys.
+    /// Batteries, touch mode and function keys.
     /// </summary>
     public class TaskTests
     {

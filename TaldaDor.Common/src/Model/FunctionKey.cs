@@ -9,9 +9,6 @@ namespace TaldaDor.Common.Model
     /// other parameters apply, through their ConditionalParameter attributes.
     /// </summary>
     [DataContract]
-    /// <summary>
-    /// A function key that either starts a process or sends a hotkey.
-    /// </summary>
     public class FunctionKey : SettingsBase
     {
         // Key names mapped to the virtual key codes sent for them.

@@ -9,9 +9,6 @@ namespace TaldaDor.Common.Model
     /// saveSettings and loadSettings do not persist them.
     /// </summary>
     [DataContract]
-    /// <summary>
-    /// Represents an IO device on a rugged computer.
-    /// </summary>
     public class IODevice : SettingsBase
     {
         // Backing field to control the Enabled property for Unknown devices.

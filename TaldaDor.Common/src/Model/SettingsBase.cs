@@ -15,10 +15,6 @@ namespace TaldaDor.Common.Model
     /// same path.
     /// </summary>
     [DataContract]
-    /// <summary>
-    /// Provides a base for settings objects with persistence support via the Windows Registry.
-    /// It can save and load configuration data from user or system registry stores.
-    /// </summary>
     public abstract class SettingsBase : NotifyBase, IIdentifyable
     {
         private static Logger _settingsLog = new Logger("Settings", null, Logger.Level.Debug);

@@ -6,10 +6,6 @@ namespace TaldaDor.Common.Model
     /// A node of the settings tree. It holds parameters and optional child nodes.
     /// </summary>
     [DataContract]
-    /// <summary>
-    /// Represents a configuration item in the settings structure.
-    /// Each item has a name, optional sub-items, parameters, and an order.
-    /// </summary>
     public class SettingsItem : NotifyBase
     {
         // Backing fields for properties

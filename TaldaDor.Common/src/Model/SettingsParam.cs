@@ -8,9 +8,6 @@ namespace TaldaDor.Common.Model
     /// A single setting as a string value, with its options, conditions, type and permission level.
     /// </summary>
     [DataContract]
-    /// <summary>
-    /// Represents a configuration parameter.
-    /// </summary>
     public class SettingsParam : NotifyBase
     {
         // Backing fields for properties

@@ -7,9 +7,6 @@ namespace TaldaDor.Common.Model
     /// read from the registry.
     /// </summary>
     [DataContract]
-    /// <summary>
-    /// Holds touch and mouse settings for the device.
-    /// </summary>
     public class TouchSettings : SettingsBase
     {
         // Backing fields for properties

@@ -91,7 +91,6 @@ namespace RF521
         /// </summary>
         public static RF521Message Create(byte[] data)
         {
-            var len = data.Length;
             if (!CheckData(data))
             {
                 return null;

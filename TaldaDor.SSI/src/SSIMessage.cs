@@ -96,18 +96,18 @@ namespace TaldaDor.SSI
                 return null;
             }
 
-            var type = data[1];
+            var type = (SSIMessageType)data[1];
             SSIMessage ssiMessage;
 
             switch (type)
             {
-                case 0xD1:
+                case SSIMessageType.CMD_NAK:
                     ssiMessage = new SSIMessage_CMD_NAK(data);
                     break;
-                case 0xD0:
+                case SSIMessageType.CMD_ACK:
                     ssiMessage = new SSIMessage_CMD_ACK(data);
                     break;
-                case 0xF3:
+                case SSIMessageType.DECODE_DATA:
                     ssiMessage = new SSIMessage_DECODE_DATA(data);
                     break;
                 default:

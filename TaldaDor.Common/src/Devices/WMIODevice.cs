@@ -73,7 +73,7 @@ namespace TaldaDor.Common.Devices
                 {
                     // Masks bit i of the firmware status, so 0x05 enables slots 0 and 2 and
                     // disables the rest. Bits for null slots are ignored.
-                    bool val = ((byte)(value & (1 << i))) > 0;
+                    bool val = (value & (1 << i)) > 0;
 
                     if (_Devices1[i] != null)
                     {
@@ -112,7 +112,7 @@ namespace TaldaDor.Common.Devices
             {
                 for (int i = 0; i < 8; i++)
                 {
-                    bool val = ((byte)(value & (1 << i))) > 0;
+                    bool val = (value & (1 << i)) > 0;
 
                     if (_Devices2[i] != null)
                     {
@@ -153,7 +153,7 @@ namespace TaldaDor.Common.Devices
 
             foreach (IODevice io in _Devices1)
             {
-                if (io == null || io == null || io.Type == IODeviceType.None) { continue; }
+                if (io == null || io.Type == IODeviceType.None) { continue; }
                 // When two slots share a type, the first one wins, and bank 1 takes precedence
                 // over bank 2.
                 if (!Dev.ContainsKey(io.Type))
@@ -163,7 +163,7 @@ namespace TaldaDor.Common.Devices
             }
             foreach (IODevice io in _Devices2)
             {
-                if (io == null || io == null || io.Type == IODeviceType.None) { continue; }
+                if (io == null || io.Type == IODeviceType.None) { continue; }
                 if (!Dev.ContainsKey(io.Type))
                 {
                     Dev.Add(io.Type, io);

@@ -1,4 +1,3 @@
-using TaldaDor.Common.Machine;
 using System.Runtime.Serialization;
 
 namespace TaldaDor.Common.Machine

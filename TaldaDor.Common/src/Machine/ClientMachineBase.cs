@@ -71,7 +71,7 @@ namespace TaldaDor.Common.Machine
             lock (clientLocker)
             {
                 // Ready only once the service half has arrived and reports ClientLoaded.
-                return (RootSettings.ServerSettings != null && RootSettings.ServerSettings.ClientLoaded) ? true : false;
+                return RootSettings.ServerSettings != null && RootSettings.ServerSettings.ClientLoaded;
             }
         }
 
@@ -208,8 +208,7 @@ namespace TaldaDor.Common.Machine
                             modifiers1.Add(VirtualKeyCode.RMENU);
                             modifiers1.Add(VirtualKeyCode.RCONTROL);
                             modifiers1.Add(VirtualKeyCode.RSHIFT);
-                            VirtualKeyCode keyCode1 = VirtualKeyCode.VK_9;
-                            sim1.Keyboard.ModifiedKeyStroke(modifiers1, keyCode1);
+                            sim1.Keyboard.ModifiedKeyStroke(modifiers1, VirtualKeyCode.VK_9);
                         }
                    }
                    catch (Exception ex1)

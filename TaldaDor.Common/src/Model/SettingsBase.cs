@@ -150,8 +150,7 @@ namespace TaldaDor.Common.Model
         {
             // Mirrors saveSettings, using the same paths and the same type handling, so both must
             // be changed together.
-            var obj = this;
-            foreach (var prop in obj.GetType().GetProperties())
+            foreach (var prop in GetType().GetProperties())
             {
                 var param = prop.GetCustomAttribute(typeof(ParameterAttribute)) as ParameterAttribute;
                 if (param != null)
@@ -163,73 +162,73 @@ namespace TaldaDor.Common.Model
                             if (prop.PropertyType == typeof(string))
                             {
                                 var s = load(path, prop.Name, param, type, useDefault);
-                                var sp = prop.GetValue(obj);
+                                var sp = prop.GetValue(this);
                                 // The property is set only when a value came back and it differs.
                                 // A null from load leaves the current value untouched.
                                 if (s != null && (sp == null || !sp.Equals(s)))
                                 {
-                                    prop.SetValue(obj, s);
+                                    prop.SetValue(this, s);
                                 }
                             }
                             if (prop.PropertyType == typeof(int))
                             {
                                 var s = load(path, prop.Name, param, type, useDefault);
-                                var sp = prop.GetValue(obj);
+                                var sp = prop.GetValue(this);
                                 if (s != null && (sp == null || !sp.Equals(s)))
                                 {
-                                    prop.SetValue(obj, int.Parse(s.ToString(), CultureInfo.InvariantCulture));
+                                    prop.SetValue(this, int.Parse(s.ToString(), CultureInfo.InvariantCulture));
                                 }
                             }
                             if (prop.PropertyType == typeof(long))
                             {
                                 var s = load(path, prop.Name, param, type, useDefault);
-                                var sp = prop.GetValue(obj);
+                                var sp = prop.GetValue(this);
                                 if (s != null && (sp == null || !sp.Equals(s)))
                                 {
-                                    prop.SetValue(obj, long.Parse(s.ToString(), CultureInfo.InvariantCulture));
+                                    prop.SetValue(this, long.Parse(s.ToString(), CultureInfo.InvariantCulture));
                                 }
                             }
                             if (prop.PropertyType == typeof(short))
                             {
                                 var s = load(path, prop.Name, param, type, useDefault);
-                                var sp = prop.GetValue(obj);
+                                var sp = prop.GetValue(this);
                                 if (s != null && (sp == null || !sp.Equals(s)))
                                 {
-                                    prop.SetValue(obj, (short)int.Parse(s.ToString(), CultureInfo.InvariantCulture));
+                                    prop.SetValue(this, (short)int.Parse(s.ToString(), CultureInfo.InvariantCulture));
                                 }
                             }
                             if (prop.PropertyType == typeof(byte))
                             {
                                 var s = load(path, prop.Name, param, type, useDefault);
-                                var sp = prop.GetValue(obj);
+                                var sp = prop.GetValue(this);
                                 if (s != null && (sp == null || !sp.Equals(s)))
                                 {
-                                    prop.SetValue(obj, byte.Parse(s.ToString(), CultureInfo.InvariantCulture));
+                                    prop.SetValue(this, byte.Parse(s.ToString(), CultureInfo.InvariantCulture));
                                 }
                             }
                             if (prop.PropertyType == typeof(bool))
                             {
                                 var s = load(path, prop.Name, param, type, useDefault);
-                                var sp = prop.GetValue(obj);
+                                var sp = prop.GetValue(this);
                                 // Any text other than exactly "True" loads as false.
                                 if (s != null && (sp == null || !sp.Equals(s.ToString() == "True")))
                                 {
-                                    prop.SetValue(obj, s.ToString() == "True");
+                                    prop.SetValue(this, s.ToString() == "True");
                                 }
                             }
                             if (prop.PropertyType == typeof(double))
                             {
                                 var s = load(path, prop.Name, param, type, useDefault);
-                                var sp = prop.GetValue(obj);
+                                var sp = prop.GetValue(this);
                                 if (s != null && (sp == null || !sp.Equals(s)))
                                 {
-                                    prop.SetValue(obj, double.Parse(s.ToString(), CultureInfo.InvariantCulture));
+                                    prop.SetValue(this, double.Parse(s.ToString(), CultureInfo.InvariantCulture));
                                 }
                             }
                             if (prop.PropertyType.IsEnum)
                             {
                                 var s = load(path, prop.Name, param, type, useDefault);
-                                if (s != null && !prop.GetValue(obj).Equals(s))
+                                if (s != null && !prop.GetValue(this).Equals(s))
                                 {
                                     var value = s.ToString();
                                     try
@@ -243,13 +242,13 @@ namespace TaldaDor.Common.Model
                                             value = param.DefaultValue;
                                             _settingsLog.Warning($"Value error, using default {value} for {prop.Name}");
                                         }
-                                        prop.SetValue(obj, Enum.Parse(prop.PropertyType, value));
+                                        prop.SetValue(this, Enum.Parse(prop.PropertyType, value));
                                     }
                                     catch
                                     {
                                         var d = prop.PropertyType.GetEnumNames()[0];
                                         _settingsLog.Warning($"Value error, using first enum value {d} for {prop.Name}");
-                                        prop.SetValue(obj, Enum.Parse(prop.PropertyType, d));
+                                        prop.SetValue(this, Enum.Parse(prop.PropertyType, d));
                                     }
                                 }
                             }
@@ -272,7 +271,7 @@ namespace TaldaDor.Common.Model
                             }
                             if (b)
                             {
-                                prop.SetValue(obj, v);
+                                prop.SetValue(this, v);
                             }
                         }
                     }
@@ -286,10 +285,10 @@ namespace TaldaDor.Common.Model
                     {
                         p += "\\";
                     }
-                    var sameType = prop.GetValue(this);
-                    if (sameType != null)
+                    var obj = prop.GetValue(this);
+                    if (obj != null)
                     {
-                        (sameType as SettingsBase).loadSettings(p + prop.Name, type, useDefault);
+                        (obj as SettingsBase).loadSettings(p + prop.Name, type, useDefault);
                     }
                 }
 
@@ -302,10 +301,10 @@ namespace TaldaDor.Common.Model
                     {
                         p += "\\";
                     }
-                    var arrayType = prop.GetValue(this);
-                    if (arrayType != null)
+                    var obj = prop.GetValue(this);
+                    if (obj != null)
                     {
-                        foreach (var o in arrayType as IEnumerable<SettingsBase>)
+                        foreach (var o in obj as IEnumerable<SettingsBase>)
                         {
                             o.loadSettings($"{p}{prop.Name}\\{o.NameID}", type, useDefault);
                         }

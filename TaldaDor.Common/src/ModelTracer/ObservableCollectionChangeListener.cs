@@ -43,9 +43,7 @@ namespace TaldaDor.Common.ModelTracer
             // attached again. Items that compare equal share one entry.
             RemoveItem(item);
 
-            ChangeListener newListener = null;
-
-            newListener = ChangeListener.Create(item, null);
+            ChangeListener newListener = ChangeListener.Create(item, null);
 
             // Create may return null. Such an item gets no entry and raises nothing.
             if (newListener != null)
@@ -206,9 +204,7 @@ namespace TaldaDor.Common.ModelTracer
             }
             RemoveItem(item);
 
-            ChangeListener newListener = null;
-
-            newListener = ChangeListener.Create(item, null);
+            ChangeListener newListener = ChangeListener.Create(item, null);
 
             if (newListener != null)
             {

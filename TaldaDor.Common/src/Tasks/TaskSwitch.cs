@@ -1,5 +1,3 @@
-using System.Diagnostics;
-
 namespace TaldaDor.Common.Tasks
 {
     /// <summary>
@@ -58,7 +56,6 @@ namespace TaldaDor.Common.Tasks
         protected void RunTask(ControlTask task)
         {
             // A task in Error or Done state is never run again by this switch.
-            var myStopWatch = Stopwatch.StartNew();
             if (task.CanRun())
             {
                 switch (task.Status)

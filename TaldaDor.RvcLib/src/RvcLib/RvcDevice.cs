@@ -53,11 +53,7 @@ namespace TaldaDor.RvcLib
         {
             get
             {
-                int iDeviceNum = 0;
-
-                DsDevice[] devices = DsDevice.GetDevicesOfCat(FilterCategory.VideoInputDevice);
-                iDeviceNum = devices.Length;
-                return iDeviceNum;
+                return DsDevice.GetDevicesOfCat(FilterCategory.VideoInputDevice).Length;
             }
         }
 
@@ -192,13 +188,13 @@ namespace TaldaDor.RvcLib
                     {
                         byte[] open = { 0x01, 0xA4 };
                         // Writes two bytes to I2C slave address 0x66 to switch the LED on.
-                        int result = reltek8MDLL.UVC_I2CGenericWrite(_dwDevInst, 0x66, 2, open);
+                        reltek8MDLL.UVC_I2CGenericWrite(_dwDevInst, 0x66, 2, open);
                     }
                     else
                     {
                         //set RegVal1[2] as TC_STD_EN which current is 0x04
                         byte[] open2 = { 0x01, 0x04 };
-                        int result = reltek8MDLL.UVC_I2CGenericWrite(_dwDevInst, 0x66, 2, open2);
+                        reltek8MDLL.UVC_I2CGenericWrite(_dwDevInst, 0x66, 2, open2);
                     }
 
                 }

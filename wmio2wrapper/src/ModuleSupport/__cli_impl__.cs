@@ -76,86 +76,18 @@ public ModuleLoadExceptionHandlerException(string message, global::System.Except
 /// </summary>
 public override string ToString()
 {
-  string primaryString;
-  {
-    var expression = this.InnerException;
-    if (expression != null)
-    {
-      primaryString = expression.ToString();
-    }
-    else
-    {
-      primaryString = string.Empty;
-    }
-  }
-
-  string nestedString;
-  {
-    var expression = this.NestedException;
-    if (expression != null)
-    {
-      nestedString = expression.ToString();
-    }
-    else
-    {
-      nestedString = string.Empty;
-    }
-  }
+  string primaryString = this.InnerException != null ? this.InnerException.ToString() : string.Empty;
+  string nestedString = this.NestedException != null ? this.NestedException.ToString() : string.Empty;
 
   // The Type object is passed as is, and string.Format prints its full name.
-  object arg0;
-  {
-    var expression = this.GetType();
-    arg0 = expression;
-  }
-
-  string arg1;
-  {
-    var expression = this.Message;
-    if (expression != null)
-    {
-      arg1 = expression;
-    }
-    else
-    {
-      arg1 = string.Empty;
-    }
-  }
-
-  string arg2;
-  {
-    var expression = primaryString;
-    if (expression != null)
-    {
-      arg2 = expression;
-    }
-    else
-    {
-      arg2 = string.Empty;
-    }
-  }
-
-  string arg3;
-  {
-    var expression = nestedString;
-    if (expression != null)
-    {
-      arg3 = expression;
-    }
-    else
-    {
-      arg3 = string.Empty;
-    }
-  }
-
   return
     string.Format
     (
       formatString,
-      arg0,
-      arg1,
-      arg2,
-      arg3
+      this.GetType(),
+      this.Message ?? string.Empty,
+      primaryString ?? string.Empty,
+      nestedString ?? string.Empty
     );
 }
 /// <summary>
@@ -167,11 +99,7 @@ public override void GetObjectData(global::System.Runtime.Serialization.Serializ
 {
   base.GetObjectData(info, context);
 
-  global::System.Exception basename;
-  {
-    basename = this.NestedException;
-  }
-  info.AddValue("NestedException", basename, typeof(global::System.Exception));
+  info.AddValue("NestedException", this.NestedException, typeof(global::System.Exception));
 }
         /// <summary>
         /// The key must match the one written in GetObjectData, or deserialization fails.

@@ -1,4 +1,3 @@
-using TaldaDor.Common.Tasks;
 using TaldaDor.Common.Machine;
 using TaldaDor.Common.Model;
 using TaldaDor.Common;

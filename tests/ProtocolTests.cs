@@ -35,7 +35,7 @@ namespace TaldaDor.Tests
             var decode = (SSIMessage_DECODE_DATA)SSIMessage.Create(frame);
             Assert.False(decode.IsCorrupt);
             Assert.Equal("ABC", decode.Message);
-            Assert.Equal(BarcodeType.Bookland, decode._BarcodeType);
+            Assert.Equal(BarcodeType.Bookland, decode.BarcodeType);
             Assert.True(decode.Continuation);
             Assert.Equal(SSIMessageSource.Device, decode.Source);
 

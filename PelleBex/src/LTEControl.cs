@@ -65,24 +65,24 @@ namespace PelleBex
         {
             try
             {
-                List<byte> _buffer = new List<byte>();
+                List<byte> buffer = new List<byte>();
 
                 // Bytes are read until none are waiting; the 10 ms pause gives the rest of a burst
                 // time to arrive, so one event usually yields one whole message.
                 do
                 {
                     int val = _serial.ReadByte();
-                    _buffer.Add((byte)val);
+                    buffer.Add((byte)val);
                     System.Threading.Thread.Sleep(10);
                 } while (_serial.BytesToRead > 0);
 
                 // A buffer is dropped only when it holds both 0xD0 and 0xFF; all others are logged
                 // as text.
-                if (!_buffer.Contains(0xD0) || !_buffer.Contains(0xFF))
+                if (!buffer.Contains(0xD0) || !buffer.Contains(0xFF))
                 {
                     // Decoded with the system default code page.
-                    string collection = Encoding.Default.GetString(_buffer.ToArray());
-                    OnDataReceived(collection);
+                    string line = Encoding.Default.GetString(buffer.ToArray());
+                    OnDataReceived(line);
                 }
 
             }

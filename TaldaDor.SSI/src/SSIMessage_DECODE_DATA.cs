@@ -23,7 +23,7 @@ namespace TaldaDor.SSI
     /// </summary>
     public class SSIMessage_DECODE_DATA : SSIMessage
     {
-        public BarcodeType _BarcodeType { get; set; } = BarcodeType.Unknown;
+        public BarcodeType BarcodeType { get; set; } = BarcodeType.Unknown;
         public string Message { get; set; }
 
         internal SSIMessage_DECODE_DATA() : base(SSIMessageType.DECODE_DATA)
@@ -35,7 +35,7 @@ namespace TaldaDor.SSI
         {
             // The header takes 5 bytes, so a length byte of 12 gives 7 text bytes.
             int length = data[0] - 5;
-            _BarcodeType = (BarcodeType)data[4];
+            BarcodeType = (BarcodeType)data[4];
 
             Message = System.Text.Encoding.Default.GetString(data, 5, length);
 

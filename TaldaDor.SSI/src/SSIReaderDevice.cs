@@ -48,13 +48,13 @@ namespace TaldaDor.SSI
             Open();
 
             // awake scanner
-            byte[] awake = new byte[1];
-            serial.Write(awake, 0, awake.Length);
+            byte[] frame = new byte[1];
+            serial.Write(frame, 0, frame.Length);
             Thread.Sleep(100);
 
             // awake scanner2
-            awake = new byte[1];
-            serial.Write(awake, 0, awake.Length);
+            frame = new byte[1];
+            serial.Write(frame, 0, frame.Length);
             Thread.Sleep(100);
 
 
@@ -62,30 +62,30 @@ namespace TaldaDor.SSI
 
             //set defaults
             SSIMessage_PARAM_DEFAULTS param_default = new SSIMessage_PARAM_DEFAULTS();
-            awake = param_default.GetMessage();
-            serial.Write(awake, 0, awake.Length);
-            Thread.Sleep(awake.Length * 30 + 300);
+            frame = param_default.GetMessage();
+            serial.Write(frame, 0, frame.Length);
+            Thread.Sleep(frame.Length * 30 + 300);
 
             _log.Debug("Reset reader");
             //ssi reset
             SSIMessage_PARAM_SEND param_reset = new SSIMessage_PARAM_SEND(new byte[2] { 0x80, 0x00 });
-            awake = param_reset.GetMessage();
-            serial.Write(awake, 0, awake.Length);
-            Thread.Sleep(awake.Length * 30 + 100);
+            frame = param_reset.GetMessage();
+            serial.Write(frame, 0, frame.Length);
+            Thread.Sleep(frame.Length * 30 + 100);
 
             _log.Debug("Set SSI on");
             //ssi on
             SSIMessage_PARAM_SEND param_on = new SSIMessage_PARAM_SEND(new byte[2] { 0x9F, 0x01 });
-            awake = param_on.GetMessage();
-            serial.Write(awake, 0, awake.Length);
-            Thread.Sleep(awake.Length * 30 + 100);
+            frame = param_on.GetMessage();
+            serial.Write(frame, 0, frame.Length);
+            Thread.Sleep(frame.Length * 30 + 100);
 
             _log.Debug("Set ACK on");
             //ssi ACK
             SSIMessage_PARAM_SEND param_ack = new SSIMessage_PARAM_SEND(new byte[2] { 0xEE, 0x01 });
-            awake = param_ack.GetMessage();
-            serial.Write(awake, 0, awake.Length);
-            Thread.Sleep(awake.Length * 30 + 100);
+            frame = param_ack.GetMessage();
+            serial.Write(frame, 0, frame.Length);
+            Thread.Sleep(frame.Length * 30 + 100);
         }
 
         private void Open()

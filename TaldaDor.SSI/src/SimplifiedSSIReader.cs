@@ -36,32 +36,32 @@ namespace TaldaDor.SSI
             Open();
 
             // awake scanner
-            byte[] awake = new byte[1];
+            byte[] frame = new byte[1];
             // A single zero byte wakes the scanner before the first real command.
-            _serial.Write(awake, 0, awake.Length);
+            _serial.Write(frame, 0, frame.Length);
             Thread.Sleep(100);
 
             _log.Debug("Wake up reader");
             //set defaults
             SSIMessage_PARAM_DEFAULTS param_default = new SSIMessage_PARAM_DEFAULTS();
-            awake = param_default.GetMessage();
-            _serial.Write(awake, 0, awake.Length);
+            frame = param_default.GetMessage();
+            _serial.Write(frame, 0, frame.Length);
             // Waits about 30 ms per byte plus 300 ms. A 6 byte defaults message waits 480 ms.
-            Thread.Sleep(awake.Length * 30 + 300);
+            Thread.Sleep(frame.Length * 30 + 300);
 
             _log.Debug("Reset reader");
             //ssi reset
             SSIMessage_PARAM_SEND param_reset = new SSIMessage_PARAM_SEND(new byte[2] { 0x80, 0x00 });
-            awake = param_reset.GetMessage();
-            _serial.Write(awake, 0, awake.Length);
-            Thread.Sleep(awake.Length * 30 + 100);
+            frame = param_reset.GetMessage();
+            _serial.Write(frame, 0, frame.Length);
+            Thread.Sleep(frame.Length * 30 + 100);
 
             _log.Debug("Set SSI off");
             //ssi off
             SSIMessage_PARAM_SEND param_off = new SSIMessage_PARAM_SEND(new byte[2] { 0x9F, 0x00 });
-            awake = param_off.GetMessage();
-            _serial.Write(awake, 0, awake.Length);
-            Thread.Sleep(awake.Length * 30 + 100);
+            frame = param_off.GetMessage();
+            _serial.Write(frame, 0, frame.Length);
+            Thread.Sleep(frame.Length * 30 + 100);
 
 
         }

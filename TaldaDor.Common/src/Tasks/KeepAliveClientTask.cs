@@ -57,7 +57,7 @@ namespace TaldaDor.Common.Tasks
                 // Only the count of clients is used below, so every handle is released here.
                 foreach (Process process in processes)
                     process.Dispose();
-                string _LoggedOn = LoggedOn();
+                string loggedOn = LoggedOn();
 
                 LastCheck = DateTime.Now;
 
@@ -69,16 +69,16 @@ namespace TaldaDor.Common.Tasks
                     {
                         // LastTry is also set in init, so the first restart waits at least 2
                         // seconds after init.
-                        if (_LoggedOn != null && Clients.Length <= 0 && LastTry.AddSeconds(2) < DateTime.Now)
+                        if (loggedOn != null && Clients.Length <= 0 && LastTry.AddSeconds(2) < DateTime.Now)
                         {
-                            Log.Warning("Client started as " + _LoggedOn);
+                            Log.Warning("Client started as " + loggedOn);
                             CreateClient();
                             LastTry = DateTime.Now;
                         }
 
                         // Only true when the user changes from a logged-on name to null, i.e. on
                         // the first check after logoff.
-                        if (LoggedOnUserName != _LoggedOn && _LoggedOn == null)
+                        if (LoggedOnUserName != loggedOn && loggedOn == null)
                         {
                             _machine.WMIO.ApplyLastTime();
                             Log.Info("Applying default settings");
@@ -91,7 +91,7 @@ namespace TaldaDor.Common.Tasks
                 }
                 // Updated even when a restart throws, so the logoff transition is detected only
                 // once.
-                LoggedOnUserName = _LoggedOn;
+                LoggedOnUserName = loggedOn;
             }
         }
 

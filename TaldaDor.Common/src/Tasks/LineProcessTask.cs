@@ -81,70 +81,70 @@ namespace TaldaDor.Common.Tasks
         /// <summary>
         /// Process barcode settings and prepare text to send
         /// </summary>
-        /// <param name="_barcode_settings">reader</param>
-        protected void ProcessBarcodeReader(ReaderSettings _barcode_settings)
+        /// <param name="barcodeSettings">reader</param>
+        protected void ProcessBarcodeReader(ReaderSettings barcodeSettings)
         {
             // Takes the pending line and clears it, so each line is handled once. A duplicate
             // inside the anti-repeat window is cleared but not sent.
-            string line = _barcode_settings.LineToSend;
-            ReadedBarcode equ = null;
+            string line = barcodeSettings.LineToSend;
+            ReadedBarcode repeated = null;
             if (!string.IsNullOrEmpty(line))
             {
-                if (_barcode_settings.AntiRepeat)
+                if (barcodeSettings.AntiRepeat)
                 {
                     var now = DateTime.Now;
                     // For example, with a 3 second window, the same code read at 0 s and again at
                     // 2 s sends only the first read. A read at 4 s is sent again.
-                    var Rbs = ReadedBarcodes.Where(b => b.Time.AddSeconds(_barcode_settings.AntiRepeatMeltdown) > now).ToList();
+                    var recentReads = ReadedBarcodes.Where(b => b.Time.AddSeconds(barcodeSettings.AntiRepeatMeltdown) > now).ToList();
                     // A duplicate does not refresh its timestamp, so the window counts from the
                     // first read.
-                    equ = Rbs.Where(r => r.Barcode == line).FirstOrDefault();
-                    if (equ == null)
-                        Rbs.Add(new ReadedBarcode()
+                    repeated = recentReads.Where(r => r.Barcode == line).FirstOrDefault();
+                    if (repeated == null)
+                        recentReads.Add(new ReadedBarcode()
                         {
                             Time = now,
                             Barcode = line
                         });
-                    ReadedBarcodes = Rbs;
+                    ReadedBarcodes = recentReads;
                 }
             }
             if (!string.IsNullOrEmpty(line))
             {
-                _barcode_settings.LineToSend = null;
+                barcodeSettings.LineToSend = null;
 
-                if (equ == null)
+                if (repeated == null)
                 {
-                    _barcode_settings.LastReadedCodeRaw = line;
+                    barcodeSettings.LastReadedCodeRaw = line;
                     string txt = line;
                     
-                    if (_barcode_settings.RegMode == RegexMode.Filter && !string.IsNullOrEmpty(_barcode_settings.RegexFilter))
+                    if (barcodeSettings.RegMode == RegexMode.Filter && !string.IsNullOrEmpty(barcodeSettings.RegexFilter))
                     {
                         // In filter mode only the first match is kept. If nothing matches, the
                         // text is empty but the prefix and suffix are still sent.
-                        txt = Regex.Match(line, _barcode_settings.RegexFilter).Value;
+                        txt = Regex.Match(line, barcodeSettings.RegexFilter).Value;
                     }
-                    if (_barcode_settings.RegMode == RegexMode.Replace && !string.IsNullOrEmpty(_barcode_settings.RegexFilter))
+                    if (barcodeSettings.RegMode == RegexMode.Replace && !string.IsNullOrEmpty(barcodeSettings.RegexFilter))
                     {
-                        txt = Regex.Replace(line, _barcode_settings.RegexFilter, _barcode_settings.RegexReplace);
+                        txt = Regex.Replace(line, barcodeSettings.RegexFilter, barcodeSettings.RegexReplace);
                     }
                     // Escaped \r, \n and \t typed into the prefix or suffix settings are turned
                     // into real control characters.
-                    string readed = (_barcode_settings.UsePrefix ? _barcode_settings.Prefix
+                    string readed = (barcodeSettings.UsePrefix ? barcodeSettings.Prefix
                             .Replace("\\r", "\r")
                             .Replace("\\n", "\n")
                             .Replace("\\t", "\t") : "") +
                             txt +
-                            (_barcode_settings.UseSuffix ? _barcode_settings.Suffix
+                            (barcodeSettings.UseSuffix ? barcodeSettings.Suffix
                             .Replace("\\r", "\r")
                             .Replace("\\n", "\n")
                             .Replace("\\t", "\t") : "") +
-                            (_barcode_settings.AddTab ? "\t" : "") +
-                            (_barcode_settings.AddEnter ? "\n" : "") +
-                            (_barcode_settings.AddNewLine ? "\r\n" : "");
-                    if (_barcode_settings.InputReaderMode == ReaderMode.VirtualKeyboard)
+                            (barcodeSettings.AddTab ? "\t" : "") +
+                            (barcodeSettings.AddEnter ? "\n" : "") +
+                            (barcodeSettings.AddNewLine ? "\r\n" : "");
+                    if (barcodeSettings.InputReaderMode == ReaderMode.VirtualKeyboard)
                     {
                         bool urlOpened = false;
-                        if(_barcode_settings.OpenURL)
+                        if(barcodeSettings.OpenURL)
                         {
                             // An http or https line is opened instead of typed. It counts as
                             // handled even if starting it fails, so it is never typed either.
@@ -178,7 +178,7 @@ namespace TaldaDor.Common.Tasks
                         }
                         
                     }
-                    if (_barcode_settings.PlaySound)
+                    if (barcodeSettings.PlaySound)
                     {
                         // Played on a worker thread so the read loop is not blocked by sound
                         // loading.
@@ -204,7 +204,7 @@ namespace TaldaDor.Common.Tasks
                     }
                     // Holds the final text with prefix and suffix, even when input mode is not
                     // virtual keyboard.
-                    _barcode_settings.LastReadedCode = readed;
+                    barcodeSettings.LastReadedCode = readed;
                 }
             }
         }

@@ -136,7 +136,7 @@ namespace TaldaDor.RvcLib
         {
             try
             {
-                List<string> veTerminalFeature = new List<string>();
+                List<string> cameraNames = new List<string>();
                 reltek8MDLL.RvcLib_Initialize(false, true);
                 DsDevice[] devices;
                 // Opens with the current index, which is still -1 if no supported camera was
@@ -156,11 +156,11 @@ namespace TaldaDor.RvcLib
                             // becomes empty.
                             szDes = devices[i].DevicePath.Substring(20, 17);
                         }
-                        veTerminalFeature.Add(devices[i].Name + "(" + szDes + ")");
+                        cameraNames.Add(devices[i].Name + "(" + szDes + ")");
                     }  
 
                 }
-                return veTerminalFeature;
+                return cameraNames;
 
             }
             catch (Exception)

@@ -41,11 +41,11 @@ namespace CLI
         public unsafe WMIONativeObject* GetInstance() => m_Instance;
 
         [System.Runtime.ExceptionServices.HandleProcessCorruptedStateExceptions]
-        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)
+        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
         {
             // True means an explicit Dispose call; false is the finalizer path, though both paths
             // free the object the same way.
-            if (A_0)
+            if (disposing)
             {
                 DestroyInstance();
             }

@@ -108,14 +108,6 @@ namespace setup
                 // lines up past the 25-wide name column and its " | " separator.
                 var s2 = System.Text.RegularExpressions.Regex.Replace(s, ".{131}", "$&" + Environment.NewLine + new string(' ', 28));
 
-                string shortName = Name;
-                // shortName is computed here, but the file name and the console column both use
-                // the full Name.
-                if (shortName.Length > 25)
-                {
-                    shortName = shortName.Substring(0, 25);
-                }
-
                 // The lock is per instance, so two loggers can write to the console and files at
                 // the same time.
                 lock (threadLocker)
